@@ -49,9 +49,7 @@ namespace ConsoleApplication
                 if (!Directory.Exists(dir))
                 {
                     Console.WriteLine("Source directory missing: {0}", dir);
-                    // Every failure exits with code 0, so a calling script cannot tell success
-                    // from failure by the exit code.
-                    Environment.Exit(0);
+                    Environment.Exit(1);
                 }
 
                 // site and savedNameDir hold the same path; both name the temporary archive next
@@ -76,7 +74,7 @@ namespace ConsoleApplication
                     {
                         Console.WriteLine(ex.ToString());
                         Console.WriteLine("Hakemiston poisto ei onnistu: {0}", siteDistro);
-                        Environment.Exit(0);
+                        Environment.Exit(1);
                     }
                 }
 
@@ -92,7 +90,7 @@ namespace ConsoleApplication
                     catch (Exception ex)
                     {
                         ex.ToString();
-                        Environment.Exit(0);
+                        Environment.Exit(1);
                     }
                 }
 
@@ -107,7 +105,7 @@ namespace ConsoleApplication
                     catch (Exception ex)
                     {
                         ex.ToString();
-                        Environment.Exit(0);
+                        Environment.Exit(1);
                     }
                 }
                 // The archive is written beside the site folder, not inside it, so it is not
@@ -126,7 +124,7 @@ namespace ConsoleApplication
                     catch (Exception ex)
                     {
                         ex.ToString();
-                        Environment.Exit(0);
+                        Environment.Exit(1);
                     }
                 }
 
@@ -142,7 +140,7 @@ namespace ConsoleApplication
                     catch (Exception ex)
                     {
                         ex.ToString();
-                        Environment.Exit(0);
+                        Environment.Exit(1);
                     }
                 }
 
@@ -151,7 +149,7 @@ namespace ConsoleApplication
             {
                 Console.WriteLine("The caller does not have the required permission.");
                 e.ToString();
-                Environment.Exit(0);
+                Environment.Exit(1);
             }
         }
     }

@@ -59,4 +59,11 @@ public class ProgramTests : IDisposable
         Assert.DoesNotContain(entries, e => e.StartsWith("mysite/htdocs/distro/"));
         Assert.False(File.Exists(site + ".zip"));
     }
+
+    [Fact]
+    public void FailureExitsWithOne()
+    {
+        File.WriteAllText(Path.Combine(site, "htdocs", "distro"), "not a folder");
+        Assert.Equal(1, Run());
+    }
 }
