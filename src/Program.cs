@@ -89,7 +89,7 @@ namespace ConsoleApplication
                     }
                     catch (Exception ex)
                     {
-                        ex.ToString();
+                        Console.WriteLine(ex.ToString());
                         Environment.Exit(1);
                     }
                 }
@@ -104,7 +104,7 @@ namespace ConsoleApplication
                     }
                     catch (Exception ex)
                     {
-                        ex.ToString();
+                        Console.WriteLine(ex.ToString());
                         Environment.Exit(1);
                     }
                 }
@@ -123,7 +123,7 @@ namespace ConsoleApplication
                     }
                     catch (Exception ex)
                     {
-                        ex.ToString();
+                        Console.WriteLine(ex.ToString());
                         Environment.Exit(1);
                     }
                 }
@@ -139,7 +139,7 @@ namespace ConsoleApplication
                     }
                     catch (Exception ex)
                     {
-                        ex.ToString();
+                        Console.WriteLine(ex.ToString());
                         Environment.Exit(1);
                     }
                 }

@@ -12,6 +12,7 @@ public class ProgramTests : IDisposable
 
     readonly string root = Directory.CreateTempSubdirectory().FullName;
     readonly string site;
+    string output = "";
 
     public ProgramTests()
     {
@@ -28,7 +29,7 @@ public class ProgramTests : IDisposable
         var start = new ProcessStartInfo("mono", Exe) { WorkingDirectory = site, RedirectStandardOutput = true };
         start.Environment["MONO_IOMAP"] = "all";
         using var process = Process.Start(start)!;
-        process.StandardOutput.ReadToEnd();
+        output = process.StandardOutput.ReadToEnd();
         process.WaitForExit();
         return process.ExitCode;
     }
@@ -65,5 +66,6 @@ public class ProgramTests : IDisposable
     {
         File.WriteAllText(Path.Combine(site, "htdocs", "distro"), "not a folder");
         Assert.Equal(1, Run());
+        Assert.Contains("IOException", output);
     }
 }
