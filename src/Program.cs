@@ -16,7 +16,7 @@ namespace ConsoleApplication
             string dir = null;
             string site = null;
             string siteDistro = null;
-            string ChampionsDistro = null;
+            string distroZip = null;
 
             string thisDir = null;
             string thisName = null;
@@ -78,14 +78,14 @@ namespace ConsoleApplication
                     }
                 }
 
-                ChampionsDistro = System.IO.Path.Combine(siteDistro, savedName);
+                distroZip = System.IO.Path.Combine(siteDistro, savedName);
                 // After the folder delete above this file is normally gone already; this covers
                 // the case where distro was not present as a directory.
-                if (File.Exists(ChampionsDistro))
+                if (File.Exists(distroZip))
                 {
                     try
                     {
-                        File.Delete(ChampionsDistro);
+                        File.Delete(distroZip);
                     }
                     catch (Exception ex)
                     {
@@ -129,7 +129,7 @@ namespace ConsoleApplication
                 }
 
                 // Overwrite is allowed so a copy left at the destination does not stop the run.
-                File.Copy(savedNameDir, ChampionsDistro, true);
+                File.Copy(savedNameDir, distroZip, true);
 
                 if (File.Exists(site))
                 {
